@@ -197,10 +197,10 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
             Merchant = new RedirectUrlsModel
             {
                 RedirectConfirmUrl = _nopUrlHelper.RouteUrl("Plugin.Payments.Telvilor.TelvilorHandler",
-                    new { telvilorProduct },
+                    new { product = telvilorProduct },
                     _webHelper.GetCurrentRequestProtocol()),
                 RedirectCancelUrl = _nopUrlHelper.RouteUrl("Plugin.Payments.Telvilor.CancelOrder",
-                    new { telvilorProduct },
+                    new { product = telvilorProduct },
                     _webHelper.GetCurrentRequestProtocol())
             },
             MerchantReference = postProcessPaymentRequest.Order.Id.ToString(),

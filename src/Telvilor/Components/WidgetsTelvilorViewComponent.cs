@@ -37,6 +37,7 @@ public class WidgetsTelvilorViewComponent(
         var config = new TelvilorWidgetConfigModel
         {
             LoadJavascript = telvilorPaymentSettings.LoadJavascript,
+            Css = telvilorPaymentSettings.CustomCss,
             Widgets = new Dictionary<Product, WidgetConfigModel>()
         };
         

@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using System.Reflection;
-using LinqToDB.Tools;
+using LinqToDB;
 using Microsoft.AspNetCore.Http.Extensions;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Rendering;
@@ -257,7 +257,7 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
             var model = new ConfigurationModel
             {
                 ActiveStoreScopeConfiguration = storeScope,
-                TransactModeId = int.TryParse(telviLorPaymentSettings.TransactMode.ToString(), out var v) && v > 0 ? v : (int)TransactMode.AuthorizeAndCapture,
+                TransactModeId = (int)telviLorPaymentSettings.TransactMode > 0 ? (int)telviLorPaymentSettings.TransactMode : (int)TransactMode.AuthorizeAndCapture,
                 TransactModeValues = await telviLorPaymentSettings.TransactMode.ToSelectListAsync(),
                 ProductionUrl = telviLorPaymentSettings.ProductionUrl,
                 TestUrl = telviLorPaymentSettings.TestUrl,
@@ -545,7 +545,7 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
                     throw new NopException("The payment was not successful. Choose another payment method.");
                 }
 
-                // NotIn comes from LinqToDB.Tools. A missing or unparsable product yields null,
+                // NotIn comes from LinqToDB. A missing or unparsable product yields null,
                 // which is in neither list and is rejected here. That is what makes product!.Value
                 // below non-null.
                 if (product.NotIn(Product.PayIn3, Product.PayIn4))
@@ -562,7 +562,7 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
 
                 // The transaction mode read here decides between the authorise-only branch and the
                 // capture branch.
-                var transactMode = int.TryParse(_telvilorPaymentSettings.TransactMode.ToString(), out var v) && v > 0 ? (int)_telvilorPaymentSettings.TransactMode : (int)TransactMode.AuthorizeAndCapture;
+                var transactMode = (int)_telvilorPaymentSettings.TransactMode > 0 ? (int)_telvilorPaymentSettings.TransactMode : (int)TransactMode.AuthorizeAndCapture;
 
                 // Authorise-only path: the provider is asked to delay the payment, and the order
                 // is marked Authorized without capture. The order status is not changed on this

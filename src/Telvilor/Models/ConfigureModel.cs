@@ -12,7 +12,7 @@ namespace Nop.Plugin.Payments.TelviLor.Models
     /// _OverrideForStore flag that marks whether the value is stored for the selected store rather
     /// than taken from the shared default.
     /// </summary>
-    public class ConfigureModel : BaseNopModel
+    public record ConfigureModel : BaseNopModel
     {
         /// <summary>
         /// Defaults shown before any saved settings are loaded: test mode, Italy only, Italian

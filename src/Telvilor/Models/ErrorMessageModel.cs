@@ -7,7 +7,7 @@ namespace Nop.Plugin.Payments.TelviLor.Models
     /// <summary>
     /// Carries warnings to the view; starts with an empty list so callers can add to it at once.
     /// </summary>
-    public class ErrorMessageModel : BaseNopModel
+    public record ErrorMessageModel : BaseNopModel
     {
         public ErrorMessageModel()
         {

@@ -1,4 +1,3 @@
-using Nop.Plugin.Payments.TelviLor.Domain;
 
 namespace Nop.Plugin.Payments.TelviLor.Models
 {

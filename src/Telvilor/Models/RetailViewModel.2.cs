@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Nop.Plugin.Payments.TelviLor.Domain;
 
 namespace Nop.Plugin.Payments.TelviLor.Models
 {
