@@ -99,8 +99,9 @@ public static class ShopApp
         services.AddControllersWithViews()
             .ConfigureApplicationPartManager(m =>
             {
-                if (m.ApplicationParts.All(p => p.Name != assembly.GetName().Name))
-                    m.ApplicationParts.Add(new AssemblyPart(assembly));
+                // The shop's and the plugin's controllers and views, whichever program hosts the shop.
+                foreach (var part in new[] { typeof(ShopApp).Assembly, assembly }.Where(a => m.ApplicationParts.All(p => p.Name != a.GetName().Name)))
+                    m.ApplicationParts.Add(new AssemblyPart(part));
             })
             .AddRazorRuntimeCompilation();
 
