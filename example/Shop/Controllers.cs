@@ -156,8 +156,8 @@ public class ShopController(NopDataStore data, IPaymentMethod paymentMethod, IOr
     [HttpPost]
     public async Task<IActionResult> Install(bool install)
     {
-        if (install && !paymentMethod.PluginDescriptor.Installed)
-            await paymentMethod.InstallAsync();
+        if (install)
+            await ShopApp.InstallAsync(HttpContext.RequestServices);
         else if (!install && paymentMethod.PluginDescriptor.Installed)
             await paymentMethod.UninstallAsync();
         return RedirectToAction(nameof(Index));

@@ -33,6 +33,8 @@ namespace Shop;
 
 public record RunningShop(WebApplication App, WebApplication Api, string Url, string ApiUrl);
 
+public record ApiAddress(string Url);
+
 public static class ShopApp
 {
     /// <summary>Starts the Telvilor API stand-in, then the shop with the plugin installed and seeded data.</summary>
@@ -53,6 +55,7 @@ public static class ShopApp
         var services = builder.Services;
         services.AddSingleton(data);
         services.AddSingleton(descriptor);
+        services.AddSingleton(new ApiAddress(apiUrl));
         services.AddHttpContextAccessor();
         services.AddScoped<WebWorkContext>();
         services.AddScoped<IWorkContext>(sp => sp.GetRequiredService<WebWorkContext>());
@@ -131,23 +134,26 @@ public static class ShopApp
             // Start-up work runs as a request would, so the plugin resolves the same services.
             var accessor = scope.ServiceProvider.GetRequiredService<IHttpContextAccessor>();
             accessor.HttpContext = new DefaultHttpContext { RequestServices = scope.ServiceProvider };
-            var plugin = scope.ServiceProvider.GetServices<IPlugin>().First();
-            if (!descriptor.Installed)
-                await plugin.InstallAsync();
+            await InstallAsync(scope.ServiceProvider);
             foreach (var migration in pluginTypes.Where(typeof(FluentMigrator.MigrationBase).IsAssignableFrom))
                 ((FluentMigrator.MigrationBase)Activator.CreateInstance(migration)).Up();
-
-            // The provider's addresses point at the API stand-in, as an admin would set them.
-            var settingService = scope.ServiceProvider.GetRequiredService<ISettingService>();
-            var settings = await settingService.LoadSettingAsync<Nop.Plugin.Payments.Telvilor.TelvilorPaymentSettings>();
-            settings.TestUrl = apiUrl;
-            settings.ProductionUrl = apiUrl;
-            await settingService.SaveSettingAsync(settings);
             accessor.HttpContext = null;
         }
 
         await app.StartAsync();
         return new RunningShop(app, api, Address(app), apiUrl);
+    }
+
+    /// <summary>Installs the plugin when it isn't, and points the provider's addresses at the API stand-in, as an admin would set them.</summary>
+    public static async Task InstallAsync(IServiceProvider services)
+    {
+        var plugin = services.GetServices<IPlugin>().First();
+        if (!plugin.PluginDescriptor.Installed)
+            await plugin.InstallAsync();
+        var settingService = services.GetRequiredService<ISettingService>();
+        var settings = await settingService.LoadSettingAsync<Nop.Plugin.Payments.Telvilor.TelvilorPaymentSettings>();
+        settings.TestUrl = settings.ProductionUrl = services.GetRequiredService<ApiAddress>().Url;
+        await settingService.SaveSettingAsync(settings);
     }
 
     private static string Address(WebApplication app) =>
