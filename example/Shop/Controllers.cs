@@ -201,7 +201,8 @@ public class ShopController(NopDataStore data, IPaymentMethod paymentMethod, IOr
         var order = data.Orders.First(o => o.Id == id);
         var partial = amount.HasValue;
         var toRefund = amount ?? order.OrderTotal;
-        if (partial ? CanPartiallyRefund(paymentMethod, order, toRefund) : CanRefund(paymentMethod, order))
+        if (partial ? CanPartiallyRefund(paymentMethod, order) && toRefund > 0 && order.RefundedAmount + toRefund <= order.OrderTotal
+                : CanRefund(paymentMethod, order))
         {
             var result = await paymentMethod.RefundAsync(new RefundPaymentRequest { Order = order, AmountToRefund = toRefund, IsPartialRefund = partial });
             if (Apply(result))
@@ -241,9 +242,8 @@ public class ShopController(NopDataStore data, IPaymentMethod paymentMethod, IOr
     public static bool CanRefund(IPaymentMethod method, Order order) =>
         method.SupportRefund && order.OrderTotal > 0 && order.PaymentStatus == PaymentStatus.Paid;
 
-    public static bool CanPartiallyRefund(IPaymentMethod method, Order order, decimal amount) =>
-        method.SupportPartiallyRefund && amount > 0 && order.RefundedAmount + amount <= order.OrderTotal
-        && order.PaymentStatus is PaymentStatus.Paid or PaymentStatus.PartiallyRefunded;
+    public static bool CanPartiallyRefund(IPaymentMethod method, Order order) =>
+        method.SupportPartiallyRefund && order.PaymentStatus is PaymentStatus.Paid or PaymentStatus.PartiallyRefunded;
 
     public static bool CanVoid(IPaymentMethod method, Order order) =>
         method.SupportVoid && order.OrderStatus != OrderStatus.Cancelled && order.PaymentStatus == PaymentStatus.Authorized;

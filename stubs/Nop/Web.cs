@@ -87,9 +87,10 @@ namespace Nop.Web.Framework.Mvc.Routing
         {
             var context = accessor.HttpContext;
             var hostString = host == null ? (HostString?)null : new HostString(host);
+            var fragmentString = new FragmentString(fragment == null ? "" : "#" + fragment);
             return protocol == null
-                ? linkGenerator.GetPathByRouteValues(context, routeName, values, fragment: new FragmentString(fragment == null ? "" : "#" + fragment))
-                : linkGenerator.GetUriByRouteValues(context, routeName, values, protocol, hostString, fragment: new FragmentString(fragment == null ? "" : "#" + fragment));
+                ? linkGenerator.GetPathByRouteValues(context, routeName, values, fragment: fragmentString)
+                : linkGenerator.GetUriByRouteValues(context, routeName, values, protocol, hostString, fragment: fragmentString);
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
@@ -20,9 +19,6 @@ namespace Telvilor.Tests;
 public class JobTests(ShopFixture shop)
 {
     private async Task<string> GetAsync(string url) => await shop.Client.GetStringAsync(url);
-
-    private static string Token(string html) =>
-        Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
 
     [Fact]
     public async Task InstallAndUninstall()
@@ -69,7 +65,7 @@ public class JobTests(ShopFixture shop)
     public async Task SaveStoresPostedSettings()
     {
         await shop.ResetAsync();
-        var token = Token(await GetAsync("/Admin/PaymentTelvilor/Configure"));
+        var token = ShopFixture.Token(await GetAsync("/Admin/PaymentTelvilor/Configure"));
         var response = await shop.PostAsync("/Admin/PaymentTelvilor/Configure", ("__RequestVerificationToken", token), ("save", "save"),
             ("TransactModeId", "1"), ("TestApiKey", "posted-key"), ("PayIn3Enable", "true"), ("PayIn3Min", "10"), ("PayIn3Max", "500"),
             ("PayIn4DisabledCurrencies", "EUR"), ("Hook", "footer"), ("PayIn3OrderStatus", "Complete"));
@@ -90,7 +86,7 @@ public class JobTests(ShopFixture shop)
     public async Task InstallLanguagesRewritesTranslations()
     {
         await shop.ResetAsync();
-        var token = Token(await GetAsync("/Admin/PaymentTelvilor/Configure"));
+        var token = ShopFixture.Token(await GetAsync("/Admin/PaymentTelvilor/Configure"));
         shop.Data.Resources.First(r => r.ResourceName == "Plugins.Payments.Telvilor.Configuration.Save").ResourceValue = "edited";
         shop.Data.Resources.RemoveAll(r => r.ResourceName == "Plugins.Payments.Telvilor.Fields.Hook");
 

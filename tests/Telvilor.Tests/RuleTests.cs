@@ -215,7 +215,7 @@ public class RuleTests(ShopFixture shop)
         shop.Cookie("storeScope", "1");
         var html = await shop.Client.GetStringAsync("/Admin/PaymentTelvilor/Configure");
         Assert.Contains("name=\"TestApiKey_OverrideForStore\"", html);
-        var token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+        var token = ShopFixture.Token(html);
         await shop.PostAsync("/Admin/PaymentTelvilor/Configure", ("__RequestVerificationToken", token), ("save", "save"),
             ("TestApiKey", "store-key"), ("TestApiKey_OverrideForStore", "true"), ("PayIn3Min", "7"));
 

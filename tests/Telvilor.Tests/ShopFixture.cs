@@ -104,6 +104,9 @@ public class ShopFixture : IAsyncLifetime
     public Task<HttpResponseMessage> ChooseAsync(HttpResponseMessage checkoutPage, string choice) =>
         Client.PostAsync(checkoutPage.RequestMessage.RequestUri + "/" + choice, null);
 
+    public static string Token(string html) =>
+        Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+
     public static string Notifications(string html) => string.Join("|", Regex.Matches(html, "class=\"notification \\w+\">(.*?)</p>").Select(m => m.Groups[1].Value));
 }
 
