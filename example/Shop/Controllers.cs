@@ -131,7 +131,30 @@ public class CheckoutController(NopDataStore data, IWorkContext workContext, ISt
                 UnitPriceExclTax = data.Products.First(p => p.Id == item.ProductId).Price
             });
         data.CartItems.RemoveAll(cart.Contains);
+        return await PostProcessAsync(order);
+    }
 
+    public async Task<IActionResult> Completed(int orderId)
+    {
+        var order = data.Orders.FirstOrDefault(o => o.Id == orderId);
+        if (order == null)
+            return NotFound();
+        ViewBag.RePost = await CanRePostAsync(order);
+        return View(order);
+    }
+
+    /// <summary>The order page's button to complete a payment that is still pending: the payment steps run again.</summary>
+    [HttpPost]
+    public async Task<IActionResult> RePost(int id)
+    {
+        var order = data.Orders.FirstOrDefault(o => o.Id == id);
+        if (order == null)
+            return NotFound();
+        return await CanRePostAsync(order) ? await PostProcessAsync(order) : RedirectToRoute("CheckoutCompleted", new { orderId = id });
+    }
+
+    private async Task<IActionResult> PostProcessAsync(Order order)
+    {
         await paymentMethod.PostProcessPaymentAsync(new PostProcessPaymentRequest { Order = order });
         // A redirection payment method has already sent the shopper on to its own page.
         if (Response.Headers.Location.Any())
@@ -139,11 +162,10 @@ public class CheckoutController(NopDataStore data, IWorkContext workContext, ISt
         return RedirectToRoute("CheckoutCompleted", new { orderId = order.Id });
     }
 
-    public IActionResult Completed(int orderId)
-    {
-        var order = data.Orders.FirstOrDefault(o => o.Id == orderId);
-        return order == null ? NotFound() : View(order);
-    }
+    /// <summary>As nopCommerce: an installed redirection method, an order not cancelled and still pending, and the method allows it.</summary>
+    private async Task<bool> CanRePostAsync(Order order) =>
+        descriptor.Installed && paymentMethod.PaymentMethodType == PaymentMethodType.Redirection && order.OrderStatus != OrderStatus.Cancelled
+        && order.PaymentStatus == PaymentStatus.Pending && await paymentMethod.CanRePostProcessPaymentAsync(order);
 }
 
 /// <summary>The admin pages: plugins, orders (capture, refund, void as nopCommerce applies them) and the log.</summary>

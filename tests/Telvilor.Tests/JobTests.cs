@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Primitives;
+using System.Text.RegularExpressions;
 using Nop.Core.Domain.Cms;
 using Nop.Core.Domain.Orders;
 using Nop.Core.Domain.Payments;
@@ -20,17 +21,21 @@ public class JobTests(ShopFixture shop)
 {
     private async Task<string> GetAsync(string url) => await shop.Client.GetStringAsync(url);
 
+    /// <summary>The plugins page's button, posting its hidden field as the page renders it.</summary>
+    private async Task PressInstallButtonAsync() => await shop.PostAsync("/Admin/Shop/Install",
+        ("install", Regex.Match(await GetAsync("/Admin/Shop"), "name=\"install\" value=\"(\\w+)\"").Groups[1].Value));
+
     [Fact]
     public async Task InstallAndUninstall()
     {
         await shop.ResetAsync();
-        await shop.PostAsync("/Admin/Shop/Install", ("install", "false"));
+        await PressInstallButtonAsync();
         Assert.DoesNotContain(shop.Data.Settings, s => s.Name.StartsWith("telvilorpaymentsettings."));
         Assert.DoesNotContain(shop.Data.Resources, r => r.ResourceName.StartsWith("Plugins.Payments.Telvilor"));
         var widgets = await shop.InScopeAsync(s => s.GetRequiredService<ISettingService>().LoadSettingAsync<WidgetSettings>());
         Assert.DoesNotContain("Payments.Telvilor", widgets.ActiveWidgetSystemNames);
 
-        await shop.PostAsync("/Admin/Shop/Install", ("install", "true"));
+        await PressInstallButtonAsync();
         Assert.Contains(shop.Data.Settings, s => s.Name == "telvilorpaymentsettings.payin4max" && s.Value == "1500");
         Assert.Contains(shop.Data.Resources, r => r.ResourceName == "Plugins.Payments.Telvilor.Fields.PayIn3");
         widgets = await shop.InScopeAsync(s => s.GetRequiredService<ISettingService>().LoadSettingAsync<WidgetSettings>());
@@ -271,18 +276,27 @@ public class JobTests(ShopFixture shop)
     }
 
     [Fact]
-    public async Task RePostAfterFiveSecondsAndFeeFromHost()
+    public async Task RePostFromTheOrderPageAfterFiveSecondsAndFeeFromHost()
     {
         await shop.ResetAsync();
+        var (order, _) = await shop.PlaceOrderAsync(1, Product.PayIn3);
+        var firstToken = order.AuthorizationTransactionId;
+        Assert.DoesNotContain("/Checkout/RePost/", await GetAsync($"/checkout/completed/{order.Id}"));
+
+        order.CreatedOnUtc = DateTime.UtcNow.AddSeconds(-5);
+        Assert.Contains($"action=\"/Checkout/RePost/{order.Id}\"", await GetAsync($"/checkout/completed/{order.Id}"));
+        var page = await shop.PostAsync($"/Checkout/RePost/{order.Id}");
+        Assert.NotEqual(firstToken, order.AuthorizationTransactionId);
+        Assert.StartsWith(shop.Shop.ApiUrl + "/checkout/" + order.AuthorizationTransactionId, page.RequestMessage.RequestUri.ToString());
+        await shop.ChooseAsync(page, "approve");
+        Assert.Equal((PaymentStatus.Paid, order.AuthorizationTransactionId), (order.PaymentStatus, order.CaptureTransactionId));
+
         await shop.AddToCartAsync(1);
         await shop.InScopeAsync(async s =>
         {
-            var method = s.GetRequiredService<IPaymentMethod>();
-            Assert.False(await method.CanRePostProcessPaymentAsync(new Order { CreatedOnUtc = DateTime.UtcNow.AddSeconds(-4) }));
-            Assert.True(await method.CanRePostProcessPaymentAsync(new Order { CreatedOnUtc = DateTime.UtcNow.AddSeconds(-5) }));
             var cart = shop.Data.CartItems.ToList();
             var hostFee = await s.GetRequiredService<IOrderTotalCalculationService>().CalculatePaymentAdditionalFeeAsync(cart, 0, false);
-            Assert.Equal(hostFee, await method.GetAdditionalHandlingFeeAsync(cart));
+            Assert.Equal(hostFee, await s.GetRequiredService<IPaymentMethod>().GetAdditionalHandlingFeeAsync(cart));
             return true;
         });
     }
