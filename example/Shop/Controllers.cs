@@ -35,9 +35,9 @@ public class ProductController(NopDataStore data) : Controller
     }
 }
 
-public class ShoppingCartController(NopDataStore data, IWorkContext workContext, IStoreContext storeContext) : Controller
+public class ShoppingCartController(NopDataStore data, IWorkContext workContext, IStoreContext storeContext, IShoppingCartService carts) : Controller
 {
-    public async Task<IActionResult> Cart() => View(await CartAsync(data, workContext, storeContext));
+    public async Task<IActionResult> Cart() => View(await CartAsync(carts, workContext, storeContext));
 
     [HttpPost]
     public async Task<IActionResult> Add(int productId, int quantity = 1)
@@ -63,20 +63,17 @@ public class ShoppingCartController(NopDataStore data, IWorkContext workContext,
         return RedirectToAction(nameof(Cart));
     }
 
-    public static async Task<IList<ShoppingCartItem>> CartAsync(NopDataStore data, IWorkContext workContext, IStoreContext storeContext)
-    {
-        var customer = await workContext.GetCurrentCustomerAsync();
-        var store = await storeContext.GetCurrentStoreAsync();
-        return data.CartItems.Where(i => i.CustomerId == customer.Id && i.StoreId == store.Id).ToList();
-    }
+    public static async Task<IList<ShoppingCartItem>> CartAsync(IShoppingCartService carts, IWorkContext workContext, IStoreContext storeContext) =>
+        await carts.GetShoppingCartAsync(await workContext.GetCurrentCustomerAsync(), ShoppingCartType.ShoppingCart,
+            (await storeContext.GetCurrentStoreAsync()).Id);
 }
 
 public class CheckoutController(NopDataStore data, IWorkContext workContext, IStoreContext storeContext, IPaymentMethod paymentMethod,
-    IOrderTotalCalculationService totals, INotificationService notifications, PluginDescriptor descriptor) : Controller
+    IOrderTotalCalculationService totals, INotificationService notifications, PluginDescriptor descriptor, IShoppingCartService carts) : Controller
 {
     public async Task<IActionResult> Index()
     {
-        var cart = await ShoppingCartController.CartAsync(data, workContext, storeContext);
+        var cart = await ShoppingCartController.CartAsync(carts, workContext, storeContext);
         if (!cart.Any())
             return RedirectToAction("Cart", "ShoppingCart");
         ViewBag.Offered = descriptor.Installed && !await paymentMethod.HidePaymentMethodAsync(cart);
@@ -88,7 +85,7 @@ public class CheckoutController(NopDataStore data, IWorkContext workContext, ISt
     [HttpPost]
     public async Task<IActionResult> Confirm(IFormCollection form)
     {
-        var cart = await ShoppingCartController.CartAsync(data, workContext, storeContext);
+        var cart = await ShoppingCartController.CartAsync(carts, workContext, storeContext);
         var warnings = await paymentMethod.ValidatePaymentFormAsync(form);
         if (!cart.Any() || warnings.Any())
         {
@@ -180,7 +177,7 @@ public class ShopController(NopDataStore data, IPaymentMethod paymentMethod, IOr
     {
         if (install)
             await ShopApp.InstallAsync(HttpContext.RequestServices);
-        else if (!install && paymentMethod.PluginDescriptor.Installed)
+        else if (paymentMethod.PluginDescriptor.Installed)
             await paymentMethod.UninstallAsync();
         return RedirectToAction(nameof(Index));
     }
