@@ -107,13 +107,13 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
     }
     /// <summary>
     /// Builds the provider order from the saved order. Amounts are converted from the primary store
-    /// currency into the order's customer currency and rounded to two decimals, but every Currency
-    /// field takes the current working currency code.
+    /// currency into the order's customer currency and rounded to two decimals, and every Currency
+    /// field takes that currency's code.
     /// </summary>
     private async Task<CreateOrderRequest> CreateOrderRequest(Product telvilorProduct, PostProcessPaymentRequest postProcessPaymentRequest)
     {
         var billingAddress = await _addressService.GetAddressByIdAsync(postProcessPaymentRequest.Order.BillingAddressId);
-        var currencyCode = (await _workContext.GetWorkingCurrencyAsync())?.CurrencyCode;
+        var currencyCode = postProcessPaymentRequest.Order.CustomerCurrencyCode;
         var customer = await _customerService.GetCustomerByIdAsync(postProcessPaymentRequest.Order.CustomerId);
         // The en-US culture makes the decimal separator a dot whatever the server culture is. This
         // matters because the amount goes out as a string.
@@ -346,9 +346,10 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
     {
         var customer = await _customerService.GetCustomerByIdAsync(postProcessPaymentRequest.Order.CustomerId);
         var storeId = postProcessPaymentRequest.Order.StoreId;
-        // Reads the product chosen in GetPaymentInfoAsync for this store. It falls back to
-        // pay-in-3 when nothing was saved.
-        var product = await _genericAttributeService.GetAttributeAsync<Product>(customer, "Telvilor.ProductSelected", storeId, Product.PayIn3);
+        // A re-post keeps the product saved on the order. Otherwise it reads the product chosen in
+        // GetPaymentInfoAsync for this store, and falls back to pay-in-3 when nothing was saved.
+        var product = await _genericAttributeService.GetAttributeAsync<Product>(postProcessPaymentRequest.Order, "Telvilor.OrderProduct", 0,
+            await _genericAttributeService.GetAttributeAsync<Product>(customer, "Telvilor.ProductSelected", storeId, Product.PayIn3));
 
         try
         {

@@ -73,7 +73,7 @@ public class JobTests(ShopFixture shop)
         var token = ShopFixture.Token(await GetAsync("/Admin/PaymentTelvilor/Configure"));
         var response = await shop.PostAsync("/Admin/PaymentTelvilor/Configure", ("__RequestVerificationToken", token), ("save", "save"),
             ("TransactModeId", "1"), ("TestApiKey", "posted-key"), ("PayIn3Enable", "true"), ("PayIn3Min", "10"), ("PayIn3Max", "500"),
-            ("PayIn4DisabledCurrencies", "EUR"), ("Hook", "footer"), ("PayIn3OrderStatus", "Complete"));
+            ("PayIn4DisabledCurrencies", "EUR"), ("Hook", "footer"), ("PayIn3OrderStatus", "Complete"), ("TestUrl", "http://127.0.0.1:1/test"));
         var html = await response.Content.ReadAsStringAsync();
 
         var stored = await shop.InScopeAsync(s => s.GetRequiredService<ISettingService>().LoadSettingAsync<TelvilorPaymentSettings>());
@@ -82,6 +82,7 @@ public class JobTests(ShopFixture shop)
         Assert.Equal((10, 500), (stored.PayIn3Min, stored.PayIn3Max));
         Assert.Equal(["EUR"], stored.PayIn4DisabledCurrenciesStringified);
         Assert.Equal(("footer", OrderStatus.Complete), (stored.Hook, stored.PayIn3OrderStatus));
+        Assert.Equal("http://127.0.0.1:1/test", stored.TestUrl);
         Assert.Contains("The plugin has been saved.", ShopFixture.Notifications(html));
         Assert.Contains("value=\"posted-key\"", html);
         Assert.Contains("<option selected=\"selected\" value=\"1\">Authorize</option>", html);
@@ -106,8 +107,10 @@ public class JobTests(ShopFixture shop)
     [Fact]
     public async Task WidgetConfigsOnProductCartAndCheckoutPagesOnly()
     {
-        await shop.ResetAsync(s => s.CustomCss = ".telvilor { color: red }");
+        await shop.ResetAsync(s => (s.CustomCss, s.PayIn4LiveMode) = (".telvilor { color: red }", true));
         var product = await GetAsync("/product/1");
+        Assert.Matches("data-product=\"PayIn3\">[^<]*\"MerchantToken\":\"TEST_MERCHANT_TOKEN\",\"Environment\":\"integration\"", product);
+        Assert.Matches("data-product=\"PayIn4\">[^<]*\"Environment\":null", product);
         Assert.Contains("<style class=\"telvilor-custom-css\">.telvilor { color: red }</style>", product);
         Assert.Contains("data-product=\"PayIn3\">{\"Position\":\"#product-details-form", product);
         Assert.Contains("data-product=\"PayIn4\"", product);
@@ -117,7 +120,9 @@ public class JobTests(ShopFixture shop)
 
         await shop.AddToCartAsync(1);
         Assert.Contains("data-product=\"PayIn3\">{\"Position\":\".cart-footer .totals .total-info\",\"Type\":\"Product\"", await GetAsync("/ShoppingCart/Cart"));
-        Assert.Contains("data-product=\"PayIn4\">{\"Position\":\".cart-footer .totals .total-info\",\"Type\":\"Checkout\"", await GetAsync("/Checkout"));
+        var checkout = await GetAsync("/Checkout");
+        Assert.Contains("data-product=\"PayIn4\">{\"Position\":\".cart-footer .totals .total-info\",\"Type\":\"Checkout\"", checkout);
+        Assert.Matches("data-product=\"PayIn3\"\\s+data-amount=[^>]*>[^<]*\"Environment\":\"integration\"", checkout);
     }
 
     [Fact]
@@ -279,13 +284,15 @@ public class JobTests(ShopFixture shop)
     public async Task RePostFromTheOrderPageAfterFiveSecondsAndFeeFromHost()
     {
         await shop.ResetAsync();
-        var (order, _) = await shop.PlaceOrderAsync(1, Product.PayIn3);
+        var (order, _) = await shop.PlaceOrderAsync(2, Product.PayIn4);
         var firstToken = order.AuthorizationTransactionId;
         Assert.DoesNotContain("/Checkout/RePost/", await GetAsync($"/checkout/completed/{order.Id}"));
 
         order.CreatedOnUtc = DateTime.UtcNow.AddSeconds(-5);
         Assert.Contains($"action=\"/Checkout/RePost/{order.Id}\"", await GetAsync($"/checkout/completed/{order.Id}"));
+        shop.Cookie("currency", "USD");
         var page = await shop.PostAsync($"/Checkout/RePost/{order.Id}");
+        Assert.Contains("<h1>Telvilor: pay in 4</h1><p id=\"total\">Total: 1205.00 EUR", await page.Content.ReadAsStringAsync());
         Assert.NotEqual(firstToken, order.AuthorizationTransactionId);
         Assert.StartsWith(shop.Shop.ApiUrl + "/checkout/" + order.AuthorizationTransactionId, page.RequestMessage.RequestUri.ToString());
         await shop.ChooseAsync(page, "approve");

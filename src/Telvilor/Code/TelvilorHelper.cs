@@ -249,7 +249,7 @@ namespace Nop.Plugin.Payments.Telvilor.Code
                 {"Plugins.Payments.Telvilor.Fields.Min", "Minimum Amount"},
                 {"Plugins.Payments.Telvilor.Fields.Min.Hint", "Min Amount to enable Telvilor"},
                 {"Plugins.Payments.Telvilor.Fields.Max", "Maximum Amount"},
-                {"Plugins.Payments.Telvilor.Fields.Max.Hing", "Max Amount to enable Telvilor"},
+                {"Plugins.Payments.Telvilor.Fields.Max.Hint", "Max Amount to enable Telvilor"},
                 {"Plugins.Payments.Telvilor.Fields.DisabledCategories", "Disabled Categories"},
                 {"Plugins.Payments.Telvilor.Fields.DisabledCountries", "Disabled Countries"},
                 {"Plugins.Payments.Telvilor.Fields.DisabledLanguages", "Disabled Languages"},

@@ -31,10 +31,6 @@ public class PaymentInfoViewComponent(IWorkContext workContext, TelvilorPaymentS
         var currentLanguage = await workContext.GetWorkingLanguageAsync();
         var locale = currentLanguage?.UniqueSeoCode ?? "IT";
 
-        // Live mode is shared across both products, so enabling live mode for either one makes
-        // both widgets use the real merchant token.
-        var isLive = telvilorPaymentSettings.PayIn3LiveMode || telvilorPaymentSettings.PayIn4LiveMode;
-
         // Each product is added only when the helper allows it for the current cart, so the model
         // may hold one, both or no products.
         if (await TelvilorHelper.CouldBeShownPaymentMethodInCartAsync(Product.PayIn3))
@@ -50,8 +46,8 @@ public class PaymentInfoViewComponent(IWorkContext workContext, TelvilorPaymentS
                     Locale = locale,
                     CurrencyDisplay = telvilorPaymentSettings.PayIn3CartPageCurrencyDisplay,
                     CurrencyPosition = telvilorPaymentSettings.PayIn3CartPageCurrencyPosition,
-                    MerchantToken = isLive ? telvilorPaymentSettings.MerchantToken : "TEST_MERCHANT_TOKEN",
-                    Environment = isLive ? null : "integration",
+                    MerchantToken = telvilorPaymentSettings.PayIn3LiveMode ? telvilorPaymentSettings.MerchantToken : "TEST_MERCHANT_TOKEN",
+                    Environment = telvilorPaymentSettings.PayIn3LiveMode ? null : "integration",
                     Style = ""
                 }
             });
@@ -68,8 +64,8 @@ public class PaymentInfoViewComponent(IWorkContext workContext, TelvilorPaymentS
                     Locale = locale,
                     CurrencyDisplay = telvilorPaymentSettings.PayIn4CartPageCurrencyDisplay,
                     CurrencyPosition = telvilorPaymentSettings.PayIn4CartPageCurrencyPosition,
-                    MerchantToken = isLive ? telvilorPaymentSettings.MerchantToken : "TEST_MERCHANT_TOKEN",
-                    Environment = isLive ? null : "integration",
+                    MerchantToken = telvilorPaymentSettings.PayIn4LiveMode ? telvilorPaymentSettings.MerchantToken : "TEST_MERCHANT_TOKEN",
+                    Environment = telvilorPaymentSettings.PayIn4LiveMode ? null : "integration",
                     Style = ""
                 }
             });

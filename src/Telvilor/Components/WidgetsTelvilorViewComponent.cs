@@ -135,9 +135,9 @@ public class WidgetsTelvilorViewComponent(
     /// </summary>
     private WidgetConfigModel CreateWidgetConfigForPayIn4CartPage(string locale)
     {
-        // Either product's live flag switches every widget to the real token with no environment;
+        // The product's own live flag switches its widget to the real token with no environment;
         // otherwise the test token and the "integration" environment are used.
-        var isLive = telvilorPaymentSettings.PayIn3LiveMode || telvilorPaymentSettings.PayIn4LiveMode;
+        var isLive = telvilorPaymentSettings.PayIn4LiveMode;
         
         return new WidgetConfigModel
         {
@@ -159,7 +159,7 @@ public class WidgetsTelvilorViewComponent(
 
     private WidgetConfigModel CreateWidgetConfigForPayIn3CartPage(string locale)
     {
-        var isLive = telvilorPaymentSettings.PayIn3LiveMode || telvilorPaymentSettings.PayIn4LiveMode;
+        var isLive = telvilorPaymentSettings.PayIn3LiveMode;
         
         return new WidgetConfigModel
         {
@@ -184,7 +184,7 @@ public class WidgetsTelvilorViewComponent(
     /// </summary>
     private WidgetConfigModel CreateWidgetConfigForPayIn4ProductPage(string locale)
     {
-        var isLive = telvilorPaymentSettings.PayIn3LiveMode || telvilorPaymentSettings.PayIn4LiveMode;
+        var isLive = telvilorPaymentSettings.PayIn4LiveMode;
         
         return new WidgetConfigModel
         {
@@ -207,7 +207,7 @@ public class WidgetsTelvilorViewComponent(
 
     private WidgetConfigModel CreateWidgetConfigForPayIn3ProductPage(string locale)
     {
-        var isLive = telvilorPaymentSettings.PayIn3LiveMode || telvilorPaymentSettings.PayIn4LiveMode;
+        var isLive = telvilorPaymentSettings.PayIn3LiveMode;
         
         return new WidgetConfigModel
         {
@@ -234,7 +234,7 @@ public class WidgetsTelvilorViewComponent(
     /// </summary>
     private WidgetConfigModel CreateWidgetConfigForPayIn3CheckoutPage(string locale)
     {
-        var isLive = telvilorPaymentSettings.PayIn3LiveMode || telvilorPaymentSettings.PayIn4LiveMode;
+        var isLive = telvilorPaymentSettings.PayIn3LiveMode;
         
         return new WidgetConfigModel
         {
@@ -252,7 +252,7 @@ public class WidgetsTelvilorViewComponent(
 
     private WidgetConfigModel CreateWidgetConfigForPayIn4CheckoutPage(string locale)
     {
-        var isLive = telvilorPaymentSettings.PayIn3LiveMode || telvilorPaymentSettings.PayIn4LiveMode;
+        var isLive = telvilorPaymentSettings.PayIn4LiveMode;
         
         return new WidgetConfigModel
         {

@@ -455,6 +455,8 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
             // The last argument, false, skips the cache clear on each save. The cache is cleared
             // once after all writes below.
             await _settingService.SaveSettingOverridablePerStoreAsync(telviLorPaymentSettings, x => x.TransactMode, model.TransactModeId_OverrideForStore, storeScope, false);
+            await _settingService.SaveSettingOverridablePerStoreAsync(telviLorPaymentSettings, x => x.ProductionUrl, true, storeScope, false);
+            await _settingService.SaveSettingOverridablePerStoreAsync(telviLorPaymentSettings, x => x.TestUrl, true, storeScope, false);
             await _settingService.SaveSettingOverridablePerStoreAsync(telviLorPaymentSettings, x => x.TestApiKey, model.TestApiKey_OverrideForStore, storeScope, false);
             await _settingService.SaveSettingOverridablePerStoreAsync(telviLorPaymentSettings, x => x.LiveApiKey, model.LiveApiKey_OverrideForStore, storeScope, false);
             await _settingService.SaveSettingOverridablePerStoreAsync(telviLorPaymentSettings, x => x.MerchantToken, model.MerchantToken_OverrideForStore, storeScope, false);
