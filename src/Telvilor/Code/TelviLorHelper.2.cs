@@ -19,15 +19,15 @@ internal class TelviLorHelper
 {
     public static bool ShowPaymentMethodAdminConfig(TelviLorPaymentSettings _telviLorPaymentSettings, Language _workingLanguage, Currency _workingCurrency, Location _location, string countryCode)
     {
-        // The checks run in order and the first failing one hides the option; a null language or
-        // currency list counts as no restriction.
+        // The checks run in order and the first failing one hides the option; a null language,
+        // currency or country list counts as no restriction.
         if (!_telviLorPaymentSettings.Enable)
             return false;
         else if ((!_telviLorPaymentSettings.AllLanguages && _telviLorPaymentSettings.SelectedLanguages != null) && (!_telviLorPaymentSettings.SelectedLanguages.Split(',').ToList().Contains(_workingLanguage.UniqueSeoCode)))
             return false;
         else if ((!_telviLorPaymentSettings.AllCurrencies && _telviLorPaymentSettings.SelectedCurrencies != null) && (!_telviLorPaymentSettings.SelectedCurrencies.Split(',').ToList().Contains(_workingCurrency.CurrencyCode)))
             return false;
-        else if ((_location.Equals(Location.CheckoutPage) || _location.Equals(Location.ActionFilter)) && (!_telviLorPaymentSettings.AllCountries && countryCode != null) && (!_telviLorPaymentSettings.SelectedCountries.Split(',').ToList().Contains(countryCode)))
+        else if ((_location.Equals(Location.CheckoutPage) || _location.Equals(Location.ActionFilter)) && (!_telviLorPaymentSettings.AllCountries && countryCode != null && _telviLorPaymentSettings.SelectedCountries != null) && (!_telviLorPaymentSettings.SelectedCountries.Split(',').ToList().Contains(countryCode)))
             return false;
         else
             return true;

@@ -178,9 +178,9 @@ namespace Nop.Plugin.Payments.TelviLor.Components
                 decimal maxAmount = 0;
                 decimal productPrice = 0;
 
-                // Simple products use the single-widget view. All other product types go through
-                // the associated products list below.
-                if (product.ProductType == ProductType.SimpleProduct)
+                // Simple products, and a missing product, use the single-widget view. All other
+                // product types go through the associated products list below.
+                if (product == null || product.ProductType == ProductType.SimpleProduct)
                 {
                     if (showPaymentMethodText)
                     {
@@ -213,6 +213,8 @@ namespace Nop.Plugin.Payments.TelviLor.Components
                         {
                             if (await ShowVariantProductText(associatedProduct))
                             {
+                                productPrice = await GetCurrentProductPrice(associatedProduct);
+                                numberOfInstallments = _telviLorPaymentSettings.TelviLorNumberOfPayments;
                                 var subModel = GetRetailVariantViewModel(productPrice, Location.VariantProduct, numberOfInstallments, associatedProduct);
                                 model.SubModels.Add(subModel);
                             }
@@ -432,7 +434,7 @@ namespace Nop.Plugin.Payments.TelviLor.Components
 
         private async Task<bool> ShowVariantProductText(Product associatedProduct)
         {
-            var showText = false;
+            var showText = true;
             var totalAmount = await GetTotalAmount(Location.VariantProduct, showText, associatedProduct);
             if (!showText)
             {
@@ -507,13 +509,13 @@ namespace Nop.Plugin.Payments.TelviLor.Components
                     decimal finalPriceWithDiscount;
                     var oldPriceBase = (await _taxService.GetProductPriceAsync(product, product.OldPrice)).price;
 
-                    // The first call passes includeDiscounts false and the second uses the
-                    // default. Both read priceWithoutDiscounts, and each result then goes through
-                    // the tax service to become a display price.
+                    // The first call passes includeDiscounts false and reads priceWithoutDiscounts;
+                    // the second uses the default and reads finalPrice. Each result then goes
+                    // through the tax service to become a display price.
                     var productPriceWithoutTax = (await _priceCalculationService
                         .GetFinalPriceAsync(product, await _workContext.GetCurrentCustomerAsync(), includeDiscounts: false)).priceWithoutDiscounts;
                     var productPriceWithTax = (await _priceCalculationService
-                        .GetFinalPriceAsync(product, await _workContext.GetCurrentCustomerAsync())).priceWithoutDiscounts;
+                        .GetFinalPriceAsync(product, await _workContext.GetCurrentCustomerAsync())).finalPrice;
                     var finalPriceWithoutDiscountBase = (await _taxService.GetProductPriceAsync(product, productPriceWithoutTax)).price;
                     var finalPriceWithDiscountBase = (await _taxService.GetProductPriceAsync(product, productPriceWithTax)).price;
                     // The base prices are in the primary store currency. They are converted to the

@@ -360,14 +360,14 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
                 customerId: (await _workContext.GetCurrentCustomerAsync()).Id, pageSize: 1))
                 .FirstOrDefault();
 
+            if (order != null && _orderProcessingService.CanCancelOrder(order))
+            {
+                await _orderProcessingService.CancelOrderAsync(order, true);
+            }
+
             if (order != null)
             {
                 return RedirectToRoute("OrderDetails", new { orderId = order.Id });
-            }
-
-            if (_orderProcessingService.CanCancelOrder(order))
-            {
-                await _orderProcessingService.CancelOrderAsync(order, true);
             }
 
             return RedirectToRoute("Homepage");
@@ -713,6 +713,7 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
                 model.SelectedLanguages_OverrideForStore = await _settingService.SettingExistsAsync(telviLorPaymentSettings, x => x.SelectedLanguages, storeScope);
                 model.AllCurrencies_OverrideForStore = await _settingService.SettingExistsAsync(telviLorPaymentSettings, x => x.AllCurrencies, storeScope);
                 model.SelectedCurrencies_OverrideForStore = await _settingService.SettingExistsAsync(telviLorPaymentSettings, x => x.SelectedCurrencies, storeScope);
+                model.StyleTelviLorProductCartDescription_OverrideForStore = await _settingService.SettingExistsAsync(telviLorPaymentSettings, x => x.StyleTelviLorProductCartDescription, storeScope);
                 model.ProductPageWidgetZones_OverrideForStore = await _settingService.SettingExistsAsync(telviLorPaymentSettings, x => x.ProductPageWidgetZones, storeScope);
                 model.CartPageWidgetZones_OverrideForStore = await _settingService.SettingExistsAsync(telviLorPaymentSettings, x => x.CartPageWidgetZones, storeScope);
                 model.CheckoutPageWidgetZones_OverrideForStore = await _settingService.SettingExistsAsync(telviLorPaymentSettings, x => x.CheckoutPageWidgetZones, storeScope);
