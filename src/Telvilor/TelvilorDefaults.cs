@@ -30,7 +30,7 @@ public class TelvilorDefaults
     public static class Route
     {
         /// <summary>
-        /// Hander route name
+        /// Handler route name
         /// </summary>
         public const string HANDLER = "Plugin.Payments.Telvilor.TelvilorHandler";
 

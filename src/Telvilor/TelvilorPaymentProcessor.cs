@@ -126,15 +126,15 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
 
         foreach (var item in orderItems)
         {
-            var productAsync = await _productService.GetProductByIdAsync(item.ProductId);
+            var product = await _productService.GetProductByIdAsync(item.ProductId);
 
             orderItemsList.Add(new ItemModel()
             {
-                Name = productAsync.Name,
+                Name = product.Name,
                 Quantity = item.Quantity,
-                Sku = string.IsNullOrEmpty(productAsync.Sku) ? null : productAsync.Sku,
-                Gtin = string.IsNullOrEmpty(productAsync.Gtin) ? null : productAsync.Gtin,
-                Brand = string.IsNullOrEmpty(productAsync.ManufacturerPartNumber) ? null : productAsync.ManufacturerPartNumber,
+                Sku = string.IsNullOrEmpty(product.Sku) ? null : product.Sku,
+                Gtin = string.IsNullOrEmpty(product.Gtin) ? null : product.Gtin,
+                Brand = string.IsNullOrEmpty(product.ManufacturerPartNumber) ? null : product.ManufacturerPartNumber,
                 Category = await GetListCategories(item.ProductId),
                 Subcategory = await GetSubCategories(item.ProductId),
                 Price = new AmountModel()
@@ -196,10 +196,10 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
             Items = orderItemsList,
             Merchant = new RedirectUrlsModel
             {
-                RedirectConfirmUrl = _nopUrlHelper.RouteUrl("Plugin.Payments.Telvilor.TelvilorHandler",
+                RedirectConfirmUrl = _nopUrlHelper.RouteUrl(TelvilorDefaults.Route.HANDLER,
                     new { product = telvilorProduct },
                     _webHelper.GetCurrentRequestProtocol()),
-                RedirectCancelUrl = _nopUrlHelper.RouteUrl("Plugin.Payments.Telvilor.CancelOrder",
+                RedirectCancelUrl = _nopUrlHelper.RouteUrl(TelvilorDefaults.Route.CANCEL_ORDER,
                     new { product = telvilorProduct },
                     _webHelper.GetCurrentRequestProtocol())
             },
@@ -274,10 +274,10 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
     /// Gives the full path of a category, for example "Root &gt;&gt;&gt; Shoes &gt;&gt;&gt; Boots"
     /// for Boots under Shoes under Root.
     /// </summary>
-    private async Task<string> GetLongCategoryName(int parentCategoryId)
+    private async Task<string> GetLongCategoryName(int categoryId)
     {
-        var categoriesFromParent = await GetCategoriesFromParent(parentCategoryId);
-        return string.Join(" >>> ", categoriesFromParent.Select(x => { return x.Name; }));
+        var categoriesFromParent = await GetCategoriesFromParent(categoryId);
+        return string.Join(" >>> ", categoriesFromParent.Select(x => x.Name));
     }
 
     /// <summary>
@@ -291,7 +291,7 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
 
         if (productCategories == null || !productCategories.Any())
         {
-            return await Task.FromResult(string.Empty);
+            return string.Empty;
         }
 
         foreach (var productCategory in productCategories)
@@ -348,8 +348,8 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
         var storeId = postProcessPaymentRequest.Order.StoreId;
         // A re-post keeps the product saved on the order. Otherwise it reads the product chosen in
         // GetPaymentInfoAsync for this store, and falls back to pay-in-3 when nothing was saved.
-        var product = await _genericAttributeService.GetAttributeAsync<Product>(postProcessPaymentRequest.Order, "Telvilor.OrderProduct", 0,
-            await _genericAttributeService.GetAttributeAsync<Product>(customer, "Telvilor.ProductSelected", storeId, Product.PayIn3));
+        var product = await _genericAttributeService.GetAttributeAsync<Product>(postProcessPaymentRequest.Order, TelvilorDefaults.ORDER_PRODUCT_ATTRIBUTE, 0,
+            await _genericAttributeService.GetAttributeAsync<Product>(customer, TelvilorDefaults.PRODUCT_SELECTED_ATTRIBUTE_NAME, storeId, Product.PayIn3));
 
         try
         {
@@ -363,9 +363,9 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
             await _orderService.UpdateOrderAsync(postProcessPaymentRequest.Order);
 
             //Save the order product for generic attribute.
-            await _genericAttributeService.SaveAttributeAsync(postProcessPaymentRequest.Order, "Telvilor.OrderProduct", product);
+            await _genericAttributeService.SaveAttributeAsync(postProcessPaymentRequest.Order, TelvilorDefaults.ORDER_PRODUCT_ATTRIBUTE, product);
             // Clears the selection so a later checkout does not reuse this choice.
-            await _genericAttributeService.SaveAttributeAsync<bool?>(customer, "Telvilor.ProductSelected", default, storeId);
+            await _genericAttributeService.SaveAttributeAsync<bool?>(customer, TelvilorDefaults.PRODUCT_SELECTED_ATTRIBUTE_NAME, default, storeId);
 
             //Redirect to the payment page
             _httpContextAccessor?.HttpContext?.Response.Redirect(orderResponse.CheckoutUrl);
@@ -427,8 +427,8 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
 
             // Store id 0 matches how the order attribute is saved. Orders with no saved product
             // are treated as pay-in-3.
-            var storeAttribute = await _genericAttributeService.GetAttributeAsync<Product>(capturePaymentRequest.Order, "Telvilor.OrderProduct", 0, Product.PayIn3);
-            var client = new TelvilorHttpClient(storeAttribute, _telvilorPaymentSettings, _logger);
+            var orderProduct = await _genericAttributeService.GetAttributeAsync<Product>(capturePaymentRequest.Order, TelvilorDefaults.ORDER_PRODUCT_ATTRIBUTE, 0, Product.PayIn3);
+            var client = new TelvilorHttpClient(orderProduct, _telvilorPaymentSettings, _logger);
 
             var captureRequest = new CaptureRequest
             {
@@ -455,13 +455,13 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
     /// <param name="refundPaymentRequest">Request</param>
     public async Task<RefundPaymentResult> RefundAsync(RefundPaymentRequest refundPaymentRequest)
     {
-        var storeAttribute = await _genericAttributeService.GetAttributeAsync<Product>(refundPaymentRequest.Order, "Telvilor.OrderProduct", 0, Product.PayIn3);
+        var orderProduct = await _genericAttributeService.GetAttributeAsync<Product>(refundPaymentRequest.Order, TelvilorDefaults.ORDER_PRODUCT_ATTRIBUTE, 0, Product.PayIn3);
 
         var refundedPaymentResult = new RefundPaymentResult();
 
         try
         {
-            var client = new TelvilorHttpClient(storeAttribute, _telvilorPaymentSettings, _logger);
+            var client = new TelvilorHttpClient(orderProduct, _telvilorPaymentSettings, _logger);
 
             //First verify that the order is in a refundable state
             var paymentStatus = await client.GetStatusAsync(refundPaymentRequest.Order.AuthorizationTransactionId);
@@ -540,8 +540,8 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
             }
 
             // Reads the same order attribute as capture, with the same pay-in-3 fallback.
-            var storeAttribute = await _genericAttributeService.GetAttributeAsync<Product>(voidPaymentRequest.Order, "Telvilor.OrderProduct", 0, Product.PayIn3);
-            var client = new TelvilorHttpClient(storeAttribute, _telvilorPaymentSettings, _logger);
+            var orderProduct = await _genericAttributeService.GetAttributeAsync<Product>(voidPaymentRequest.Order, TelvilorDefaults.ORDER_PRODUCT_ATTRIBUTE, 0, Product.PayIn3);
+            var client = new TelvilorHttpClient(orderProduct, _telvilorPaymentSettings, _logger);
 
             var voidRequest = new VoidRequest
             {
@@ -624,7 +624,7 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
         var product = Enum.Parse<Product>(productString);
 
         // Saved per store, because PostProcessPaymentAsync reads it with the order's store id.
-        await _genericAttributeService.SaveAttributeAsync(customer, "Telvilor.ProductSelected", product, store.Id);
+        await _genericAttributeService.SaveAttributeAsync(customer, TelvilorDefaults.PRODUCT_SELECTED_ATTRIBUTE_NAME, product, store.Id);
 
         var paymentRequest = new ProcessPaymentRequest
         {
@@ -690,7 +690,7 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
     {
         // The defaults install both products disabled and in test mode, with amount ranges that
         // meet: pay-in-3 covers 5 to 899 and pay-in-4 covers 900 to 1500.
-        var TelvilorSettings = new TelvilorPaymentSettings
+        var telvilorSettings = new TelvilorPaymentSettings
         {
             TransactMode = TransactMode.AuthorizeAndCapture,
             ProductionUrl = "https://api.telvilor.com",
@@ -748,7 +748,7 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
 
         // Settings and translations are written before the base install marks the plugin as
         // installed.
-        await _settingService.SaveSettingAsync(TelvilorSettings);
+        await _settingService.SaveSettingAsync(telvilorSettings);
 
         //locales
         await TelvilorHelper.InstallTranslationsAsync(_localizationService);
@@ -756,7 +756,7 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
         await base.InstallAsync();
 
         //activate widget
-        _widgetSettings.ActiveWidgetSystemNames.Add("Payments.Telvilor");
+        _widgetSettings.ActiveWidgetSystemNames.Add(TelvilorDefaults.SYSTEM_NAME);
         // The system name added here must match the one removed in UninstallAsync. Otherwise the
         // widget stays listed as active.
         await _settingService.SaveSettingAsync(_widgetSettings);
@@ -775,7 +775,7 @@ public class TelvilorPaymentProcessor : BasePlugin, IWidgetPlugin, IPaymentMetho
         await _localizationService.DeleteLocaleResourcesAsync("Plugins.Payments.Telvilor");
 
         //deactivate widget
-        _widgetSettings.ActiveWidgetSystemNames.Remove("Payments.Telvilor");
+        _widgetSettings.ActiveWidgetSystemNames.Remove(TelvilorDefaults.SYSTEM_NAME);
         await _settingService.SaveSettingAsync(_widgetSettings);
 
 

@@ -22,11 +22,11 @@ namespace Nop.Plugin.Payments.Telvilor.Infrastructure
 
             // The payment provider returns the shopper here after checkout, so changing this path
             // breaks the return flow.
-            endpointRouteBuilder.MapControllerRoute("Plugin.Payments.Telvilor.TelvilorHandler", $"{langRoute}/Plugins/PaymentTelvilor/TelvilorHandler",
+            endpointRouteBuilder.MapControllerRoute(TelvilorDefaults.Route.HANDLER, $"{langRoute}/Plugins/PaymentTelvilor/TelvilorHandler",
                 new { controller = "PaymentTelvilor", action = "TelvilorHandler" });
 
             // Shoppers who abort the instalment checkout land here.
-            endpointRouteBuilder.MapControllerRoute("Plugin.Payments.Telvilor.CancelOrder", $"{langRoute}/Plugins/PaymentTelvilor/CancelOrder",
+            endpointRouteBuilder.MapControllerRoute(TelvilorDefaults.Route.CANCEL_ORDER, $"{langRoute}/Plugins/PaymentTelvilor/CancelOrder",
                 new { controller = "PaymentTelvilor", action = "CancelOrder" });
         }
 
