@@ -29,8 +29,6 @@ namespace Nop.Plugin.Payments.Telvilor.Code
             var shoppingCartService = EngineContext.Current.Resolve<IShoppingCartService>();
             var storeContext = EngineContext.Current.Resolve<IStoreContext>();
             var workContext = EngineContext.Current.Resolve<IWorkContext>();
-            var categoryService = EngineContext.Current.Resolve<ICategoryService>();
-            var logger = EngineContext.Current.Resolve<ILogger>();
 
             var customer = await workContext.GetCurrentCustomerAsync();
             // Without a current customer there is no cart to inspect, so the widget stays hidden.
@@ -90,7 +88,7 @@ namespace Nop.Plugin.Payments.Telvilor.Code
                 .Where(x => x is not null).SelectMany(x => x.Values).SelectMany(x => x)
                 .Select(x => categoryService.GetCategoryByIdAsync(x).Result)
                 .Where(x => x is not null).Select(x => x.Id).ToList()
-                .Select(x => ExpandToParentCategoriesAsync(x, categoryService).Result).SelectMany(x => x, (x, y) => y)
+                .Select(x => ExpandToParentCategoriesAsync(x, categoryService).Result).SelectMany(x => x)
                 .Distinct().ToList();
 
             var workingLanguage = await workContext.GetWorkingLanguageAsync();
@@ -99,13 +97,13 @@ namespace Nop.Plugin.Payments.Telvilor.Code
             // Only the billing address decides the country. With no customer or no billing address
             // the id falls back to 0 and the country is null, which disables the country
             // restriction rather than blocking.
-            var customerAddress = await countryService.GetCountryByAddressAsync(await addressService.GetAddressByIdAsync(customer?.BillingAddressId ?? 0));
+            var customerCountry = await countryService.GetCountryByAddressAsync(await addressService.GetAddressByIdAsync(customer?.BillingAddressId ?? 0));
 
             // Any product value other than pay-in-3 or pay-in-4 is never allowed.
             return telvilorProduct switch
             {
-                Product.PayIn3 => IsPayIn3Enabled(telvilorPaymentSettings, amount, categories, workingCurrency.CurrencyCode, customerAddress?.TwoLetterIsoCode, workingLanguage.UniqueSeoCode),
-                Product.PayIn4 => IsPayIn4Enabled(telvilorPaymentSettings, amount, categories, workingCurrency.CurrencyCode, customerAddress?.TwoLetterIsoCode, workingLanguage.UniqueSeoCode),
+                Product.PayIn3 => IsPayIn3Enabled(telvilorPaymentSettings, amount, categories, workingCurrency.CurrencyCode, customerCountry?.TwoLetterIsoCode, workingLanguage.UniqueSeoCode),
+                Product.PayIn4 => IsPayIn4Enabled(telvilorPaymentSettings, amount, categories, workingCurrency.CurrencyCode, customerCountry?.TwoLetterIsoCode, workingLanguage.UniqueSeoCode),
                 _ => false
             };
         }
@@ -163,7 +161,7 @@ namespace Nop.Plugin.Payments.Telvilor.Code
             // A null amount skips the range check entirely, which is how the cart-page widget path
             // asks about everything except the total. Both bounds are inclusive: with Min 100 and
             // Max 1000, an amount of exactly 100 or 1000 passes and 99.99 fails.
-            if (amount.HasValue && ((decimal)telvilorPaymentSettings.PayIn3Min > amount || (decimal)telvilorPaymentSettings.PayIn3Max < amount))
+            if (amount.HasValue && (telvilorPaymentSettings.PayIn3Min > amount || telvilorPaymentSettings.PayIn3Max < amount))
             {
                 return false;
             }
@@ -195,7 +193,7 @@ namespace Nop.Plugin.Payments.Telvilor.Code
 
             // Null amount skips the range check; bounds are inclusive on both ends, compared in
             // the working currency.
-            if (amount.HasValue && ((decimal)telvilorPaymentSettings.PayIn4Min > amount || (decimal)telvilorPaymentSettings.PayIn4Max < amount))
+            if (amount.HasValue && (telvilorPaymentSettings.PayIn4Min > amount || telvilorPaymentSettings.PayIn4Max < amount))
             {
                 return false;
             }
@@ -307,11 +305,11 @@ namespace Nop.Plugin.Payments.Telvilor.Code
         /// ends the loop. An unknown starting id returns an empty list. A chain whose parents loop
         /// back on themselves would never end.
         /// </summary>
-        private static async Task<IReadOnlyCollection<int>> ExpandToParentCategoriesAsync(int parentCategoryId, ICategoryService categoryService)
+        private static async Task<IReadOnlyCollection<int>> ExpandToParentCategoriesAsync(int categoryId, ICategoryService categoryService)
         {
             var categories = new List<int>();
 
-            var category = await categoryService.GetCategoryByIdAsync(parentCategoryId);
+            var category = await categoryService.GetCategoryByIdAsync(categoryId);
             // Each step costs one category lookup, so deep trees cost one lookup per level for
             // every cart category.
             while (category is not null)

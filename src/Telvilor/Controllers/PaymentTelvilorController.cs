@@ -144,7 +144,7 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
                 countries.Add(new SelectListItem
                 {
                     Text = c.Name,
-                    Value = c.TwoLetterIsoCode.ToString()
+                    Value = c.TwoLetterIsoCode
                 });
             }
         }
@@ -175,12 +175,12 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
 
             var allowedCurrenciesIso = new List<string> { "EUR" };
 
-            foreach (var l in (await _currencyService.GetAllCurrenciesAsync(showHidden: true)).Where(c => allowedCurrenciesIso.Contains(c.CurrencyCode)))
+            foreach (var c in (await _currencyService.GetAllCurrenciesAsync(showHidden: true)).Where(c => allowedCurrenciesIso.Contains(c.CurrencyCode)))
             {
                 currencies.Add(new SelectListItem
                 {
-                    Text = l.Name,
-                    Value = l.CurrencyCode
+                    Text = c.Name,
+                    Value = c.CurrencyCode
                 });
             }
         }
@@ -210,15 +210,15 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
         /// </summary>
         private void PrepareSelectList(Type enumType, IList<SelectListItem> items, string selectedItem)
         {
-            foreach (var item in Enum.GetValues(enumType).Cast<object>().Select(item => new { item, fi = enumType.GetField(item.ToString() ?? string.Empty) }).Select(t => new
-                     {
-                         t, attribute = t.fi.GetCustomAttributes(typeof(DescriptionAttribute), true).FirstOrDefault()
-                     })
-                         .Select(@t => new { @t, title = @t.attribute == null ? @t.t.item.ToString() : ((DescriptionAttribute) @t.attribute).Description }).Select(@t => new SelectListItem
-                         {
-                             Value = @t.t.t.item.ToString(),
-                             Text = @t.title
-                         })
+            foreach (var item in (from item in Enum.GetValues(enumType).Cast<object>()
+                                  let fi = enumType.GetField(item.ToString() ?? string.Empty)
+                                  let attribute = fi.GetCustomAttributes(typeof(DescriptionAttribute), true).FirstOrDefault()
+                                  let title = attribute == null ? item.ToString() : ((DescriptionAttribute)attribute).Description
+                                  select new SelectListItem
+                                  {
+                                      Value = item.ToString(),
+                                      Text = title
+                                  })
                          .ToList())
             {
                 // Exactly one item can match, because enum member names are unique.
@@ -564,12 +564,12 @@ namespace Nop.Plugin.Payments.Telvilor.Controllers
 
                 // The transaction mode read here decides between the authorise-only branch and the
                 // capture branch.
-                var transactMode = (int)_telvilorPaymentSettings.TransactMode > 0 ? (int)_telvilorPaymentSettings.TransactMode : (int)TransactMode.AuthorizeAndCapture;
+                var transactMode = (int)_telvilorPaymentSettings.TransactMode > 0 ? _telvilorPaymentSettings.TransactMode : TransactMode.AuthorizeAndCapture;
 
                 // Authorise-only path: the provider is asked to delay the payment, and the order
                 // is marked Authorized without capture. The order status is not changed on this
                 // path, and no capture id is set.
-                if (transactMode == (int)TransactMode.Authorize)
+                if (transactMode == TransactMode.Authorize)
                 {
                     try
                     {
