@@ -28,8 +28,11 @@ namespace Nop.Plugin.Payments.TelviLor.Extensions
             // Each option's value is the enum member name and its text is the DescriptionAttribute
             // if present, otherwise the name; selection compares names, so a member Small is
             // selected when the current value prints as Small.
-            var items = Enum.GetValues(enumType).Cast<object>().Select(item => new { item, fi = enumType.GetField(item.ToString()) }).Select(c => new { c, attribute = c.fi.GetCustomAttributes(typeof(DescriptionAttribute), true).FirstOrDefault() as DescriptionAttribute }).Select(c => new { c, title = c.attribute != null ? c.attribute.Description : c.c.item.ToString() }).Select(c => new SelectListItem { Value = c.c.c.item.ToString(), Text = c.title, Selected = selectedItem == c.c.c.item.ToString() }).ToList();
-            return items;
+            return (from item in Enum.GetValues(enumType).Cast<object>()
+                    let fi = enumType.GetField(item.ToString())
+                    let attribute = fi.GetCustomAttributes(typeof(DescriptionAttribute), true).FirstOrDefault() as DescriptionAttribute
+                    let title = attribute != null ? attribute.Description : item.ToString()
+                    select new SelectListItem { Value = item.ToString(), Text = title, Selected = selectedItem == item.ToString() }).ToList();
         }
     }
 }

@@ -25,12 +25,12 @@ namespace Nop.Plugin.Payments.TelviLor.Models
             LiveMode = false;
             // Starts with no categories selected, so the category filter matches nothing unless
             // AllCategories is set or the admin picks categories.
-            SelectedCategories = new List<string>().ToArray();
+            SelectedCategories = new string[0];
             // Countries, languages and currencies default to one selected entry each, so the form
             // opens with those entries already picked instead of empty.
-            SelectedCountries = new List<string>() { "IT" }.ToArray();
-            SelectedLanguages = new List<string>() { "IT" }.ToArray();
-            SelectedCurrencies = new List<string>() { "EUR" }.ToArray();
+            SelectedCountries = new[] { "IT" };
+            SelectedLanguages = new[] { "IT" };
+            SelectedCurrencies = new[] { "EUR" };
             ProductionUrl = "https://api.telvilor.com";
             TestUrl = "https://integration.api.telvilor.com";
             // Placeholder text satisfies the [Required] check on TestAPIKey, so a fresh form

@@ -23,10 +23,10 @@ namespace Nop.Plugin.Payments.TelviLor.Models
             LiveMode = false;
             // An empty array rather than null, so views can iterate the selection without a null
             // check.
-            SelectedCategories = new List<string>().ToArray();
-            SelectedCountries = new List<string>(new string[] { "IT" }).ToArray();
-            SelectedLanguages = new List<string>(new string[] { "IT" }).ToArray();
-            SelectedCurrencies = new List<string>(new string[] { "EUR" }).ToArray();
+            SelectedCategories = new string[0];
+            SelectedCountries = new[] { "IT" };
+            SelectedLanguages = new[] { "IT" };
+            SelectedCurrencies = new[] { "EUR" };
             ProductionUrl = "https://api.telvilor.com";
             TestUrl = "https://integration.api.telvilor.com";
             // A placeholder the merchant must replace; the field is [Required], so clearing it

@@ -9,12 +9,12 @@ namespace Nop.Plugin.Payments.TelviLor.Models
         /// <summary>
         /// Each limit carries its own currency, so compare only when it matches the store currency.
         /// </summary>
-        public AmountCurreny MinimumAmount { get; set; }
-        public AmountCurreny MaximumAmount { get; set; }
+        public AmountCurrency MinimumAmount { get; set; }
+        public AmountCurrency MaximumAmount { get; set; }
         public string NumberOfPayments { get; set; }
     }
     
-    public class AmountCurreny
+    public class AmountCurrency
     {
         public decimal Amount { get; set; }
         public string Currency { get; set; }
