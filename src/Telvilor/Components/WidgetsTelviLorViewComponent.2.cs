@@ -151,7 +151,7 @@ namespace Nop.Plugin.Payments.TelviLor.Components
             {
                 return await CheckoutPageText();
             }
-            return await Task.FromResult(Content(string.Empty));
+            return Content(string.Empty);
         }
 
         /// <summary>
@@ -258,24 +258,23 @@ namespace Nop.Plugin.Payments.TelviLor.Components
             {
                 var shoppingCart = (await _shoppingCartService.GetShoppingCartAsync
                     (await _workContext.GetCurrentCustomerAsync(), ShoppingCartType.ShoppingCart, (await _storeContext.GetCurrentStoreAsync()).Id)).ToList();
-                var shoppingCarts = shoppingCart.ToList();
                 // Both the order-total discount and the subtotal discount are checked. A discount
                 // at either level makes the result true.
-                var cartDiscount = shoppingCarts.Count <= 0 ? 0 : (await _orderTotalCalculationService.GetShoppingCartTotalAsync(shoppingCart, usePaymentMethodAdditionalFee: false)).discountAmount;
+                var cartDiscount = shoppingCart.Count <= 0 ? 0 : (await _orderTotalCalculationService.GetShoppingCartTotalAsync(shoppingCart, usePaymentMethodAdditionalFee: false)).discountAmount;
                 if (cartDiscount > decimal.Zero)
                 {
                     result = true;
                 }
 
                 //get shopping cart sub total discount
-                var subTotalDiscount = shoppingCarts.Count <= 0 ? 0 : (await _orderTotalCalculationService.GetShoppingCartSubTotalAsync(shoppingCart, false)).discountAmount;
+                var subTotalDiscount = shoppingCart.Count <= 0 ? 0 : (await _orderTotalCalculationService.GetShoppingCartSubTotalAsync(shoppingCart, false)).discountAmount;
                 if (subTotalDiscount > decimal.Zero)
                 {
                     result = true;
                 }
             }
 
-            return await Task.FromResult(result);
+            return result;
         }
 
         /// <summary>
@@ -318,7 +317,6 @@ namespace Nop.Plugin.Payments.TelviLor.Components
                 model.ShowHideLogo = _telviLorPaymentSettings.ProductPageHideLogo.ToString();
                 model.HidePrice = _telviLorPaymentSettings.ProductPageHidePrice.ToString();
                 model.LogoSize = _telviLorPaymentSettings.ProductPageLogoSize;
-                model.LogoAlignment = _telviLorPaymentSettings.ProductPageLogoAlignment;
                 model.Size = _telviLorPaymentSettings.ProductPageSize;
                 model.PriceColor = _telviLorPaymentSettings.ProductPagePriceColor;
                 model.LogoColor = _telviLorPaymentSettings.ProductPageLogoColor;
@@ -331,7 +329,6 @@ namespace Nop.Plugin.Payments.TelviLor.Components
                 model.ShowHideLogo = _telviLorPaymentSettings.CartPageHideLogo.ToString();
                 model.HidePrice = _telviLorPaymentSettings.CartPageHidePrice.ToString();
                 model.LogoSize = _telviLorPaymentSettings.CartPageLogoSize;
-                model.LogoAlignment = _telviLorPaymentSettings.CartPageLogoAlignment;
                 model.Size = _telviLorPaymentSettings.CartPageSize;
                 model.PriceColor = _telviLorPaymentSettings.CartPagePriceColor;
                 model.LogoColor = _telviLorPaymentSettings.CartPageLogoColor;
@@ -361,7 +358,6 @@ namespace Nop.Plugin.Payments.TelviLor.Components
                 Amount = totalAmount,
                 ProductId = product == null ? 0 : product.Id,
                 LogoSize = _telviLorPaymentSettings.ProductPageLogoSize,
-                LogoAlignment = _telviLorPaymentSettings.ProductPageLogoAlignment,
                 Size = _telviLorPaymentSettings.ProductPageSize,
                 PriceColor = _telviLorPaymentSettings.ProductPagePriceColor,
                 LogoColor = _telviLorPaymentSettings.ProductPageLogoColor,
@@ -512,12 +508,12 @@ namespace Nop.Plugin.Payments.TelviLor.Components
                     // The first call passes includeDiscounts false and reads priceWithoutDiscounts;
                     // the second uses the default and reads finalPrice. Each result then goes
                     // through the tax service to become a display price.
-                    var productPriceWithoutTax = (await _priceCalculationService
+                    var productPriceWithoutDiscount = (await _priceCalculationService
                         .GetFinalPriceAsync(product, await _workContext.GetCurrentCustomerAsync(), includeDiscounts: false)).priceWithoutDiscounts;
-                    var productPriceWithTax = (await _priceCalculationService
+                    var productPriceWithDiscount = (await _priceCalculationService
                         .GetFinalPriceAsync(product, await _workContext.GetCurrentCustomerAsync())).finalPrice;
-                    var finalPriceWithoutDiscountBase = (await _taxService.GetProductPriceAsync(product, productPriceWithoutTax)).price;
-                    var finalPriceWithDiscountBase = (await _taxService.GetProductPriceAsync(product, productPriceWithTax)).price;
+                    var finalPriceWithoutDiscountBase = (await _taxService.GetProductPriceAsync(product, productPriceWithoutDiscount)).price;
+                    var finalPriceWithDiscountBase = (await _taxService.GetProductPriceAsync(product, productPriceWithDiscount)).price;
                     // The base prices are in the primary store currency. They are converted to the
                     // working currency so the amount matches what the shopper sees and what the
                     // range check compares against.
@@ -558,7 +554,7 @@ namespace Nop.Plugin.Payments.TelviLor.Components
             // PriceWithDiscountValue even when prices are hidden or the product is call-for-price
             // or customer-enters-price; in those branches the field is left at its default of
             // zero. For example, a discounted price of 19.995 becomes 20.00.
-            return await Task.FromResult(Math.Round(priceModel.PriceWithDiscountValue, 2));
+            return Math.Round(priceModel.PriceWithDiscountValue, 2);
         }
 
         private async Task<decimal> GetCurrentCartTotal()
@@ -573,18 +569,17 @@ namespace Nop.Plugin.Payments.TelviLor.Components
             if (customer.HasShoppingCartItems)
             {
                 var shoppingCart = await _shoppingCartService.GetShoppingCartAsync(await _workContext.GetCurrentCustomerAsync(), ShoppingCartType.ShoppingCart, store.Id);
-                var shoppingCarts = shoppingCart.ToList();
-                if (shoppingCarts.Count > 0)
+                if (shoppingCart.Count > 0)
                 {
                     //get shopping cart item total
-                    var cartTotalThis = (await _orderTotalCalculationService.GetShoppingCartTotalAsync(shoppingCarts, usePaymentMethodAdditionalFee: false)).shoppingCartTotal;
+                    var shoppingCartTotal = (await _orderTotalCalculationService.GetShoppingCartTotalAsync(shoppingCart, usePaymentMethodAdditionalFee: false)).shoppingCartTotal;
                     // The primary-currency total is rounded before conversion and again after it.
                     // A null total counts as zero.
-                    var withoutDiscountBase = Math.Round(cartTotalThis.GetValueOrDefault(), 2);
-                    cartTotal = await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(withoutDiscountBase, await _workContext.GetWorkingCurrencyAsync());
+                    var cartTotalBase = Math.Round(shoppingCartTotal.GetValueOrDefault(), 2);
+                    cartTotal = await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(cartTotalBase, await _workContext.GetWorkingCurrencyAsync());
                 }
             }
-            return await Task.FromResult(Math.Round(cartTotal, 2));
+            return Math.Round(cartTotal, 2);
         }
     }
 }

@@ -150,7 +150,7 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
 
 
             model.OrderStatuses = new SelectList(CreateSelectList(typeof(OrderStatus), telviLorPaymentSettings.NewOrderStatus), "Value", "Text", telviLorPaymentSettings.NewOrderStatus);
-            model.AllOrSpecific = AllOrSpecfic();
+            model.AllOrSpecific = AllOrSpecific();
             model.ShowOrHide = ShowOrHide();
             model.NumberOfPaymentsDropdown = NumberOfPaymentsDropdown();
             model.CategoriesList = GetCategoriesList(telviLorPaymentSettings.SelectedCategories);
@@ -292,8 +292,7 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
             //now clear settings cache
             await _settingService.ClearCacheAsync();
 
-            var resultSave = await _localizationService.GetResourceAsync("Admin.Plugins.Saved");
-            _notificationService.SuccessNotification(resultSave);
+            _notificationService.SuccessNotification(await _localizationService.GetResourceAsync("Admin.Plugins.Saved"));
             return await Configure();
         }
 
@@ -308,20 +307,20 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
             {
                 var order = await _orderService.GetOrderByIdAsync(orderId);
 
-                TelviLorCaptureResponse telviLorCaptureRepsonse = await (await TelviLorHelper.GetPaymentProcesser(_paymentPluginManager)).CaptureTelviLorPayment(orderToken, orderId);
+                TelviLorCaptureResponse telviLorCaptureResponse = await (await TelviLorHelper.GetPaymentProcessor(_paymentPluginManager)).CaptureTelviLorPayment(orderToken, orderId);
 
-                if (!String.IsNullOrEmpty(telviLorCaptureRepsonse.errorCode))
+                if (!String.IsNullOrEmpty(telviLorCaptureResponse.errorCode))
                 {
-                    throw new NopException(telviLorCaptureRepsonse.message);
+                    throw new NopException(telviLorCaptureResponse.message);
                 }
 
-                if (!String.IsNullOrEmpty(telviLorCaptureRepsonse.status) &&
-                    telviLorCaptureRepsonse.status.ToLowerInvariant().Equals("approved"))
+                if (!String.IsNullOrEmpty(telviLorCaptureResponse.status) &&
+                    telviLorCaptureResponse.status.ToLowerInvariant().Equals("approved"))
                 {
                     string convertedOrderTotal = Math.Round(await _currencyService.ConvertFromPrimaryStoreCurrencyAsync(order.OrderTotal, await _currencyService.GetCurrencyByCodeAsync(order.CustomerCurrencyCode)), 2).ToString(CultureInfo.CreateSpecificCulture("en-US"));
                     if (!orderTotal.Equals(convertedOrderTotal))
                     {
-                        throw new NopException(telviLorCaptureRepsonse.message);
+                        throw new NopException(telviLorCaptureResponse.message);
                     }
 
                     var orderStatusProcess = "Processing";
@@ -446,48 +445,48 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
         /// <returns>SelectList</returns>
         private SelectList GetWidgetZonesList(string selectedZone, Location filterVariable)
         {
-            List<SelectListItem> lstCountries = new List<SelectListItem>();
+            List<SelectListItem> lstWidgetZones = new List<SelectListItem>();
             if (filterVariable.Equals(Location.ProductPage) || filterVariable.Equals(Location.VariantProduct))
             {
 
-                lstCountries.Add(new SelectListItem { Text = "Product Box Add Info After ", Value = "ProductBoxAddinfoAfter" });
-                lstCountries.Add(new SelectListItem { Text = "Product Box Add Info Before", Value = "ProductBoxAddinfoBefore" });
-                lstCountries.Add(new SelectListItem { Text = "Product Box Add InfovMiddle", Value = "ProductBoxAddinfoMiddle" });
-                lstCountries.Add(new SelectListItem { Text = "Product Breadcrumb After", Value = "ProductBreadcrumbAfter" });
-                lstCountries.Add(new SelectListItem { Text = "Product Breadcrumb Before", Value = "ProductBreadcrumbBefore" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Add Info", Value = "ProductDetailsAddInfo" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details After Breadcrumb", Value = "ProductDetailsAfterBreadcrumb" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details After Pictures", Value = "ProductDetailsAfterPictures" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Before Collateral", Value = "ProductDetailsBeforeCollateral" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Before Pictures", Value = "ProductDetailsBeforePictures" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Bottom", Value = "ProductDetailsBottom" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Essential Bottom", Value = "ProductDetailsEssentialBottom" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Essential Top", Value = "ProductDetailsEssentialTop" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Inside Overview Buttons After", Value = "ProductDetailsInsideOverviewButtonsAfter" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Inside Overview Buttons Before", Value = "ProductDetailsInsideOverviewButtonsBefore" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details OverviewBottom", Value = "ProductDetailsOverviewBottom" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Overview Top", Value = "ProductDetailsOverviewTop" });
-                lstCountries.Add(new SelectListItem { Text = "Product Details Top", Value = "ProductDetailsTop" });
-                lstCountries.Add(new SelectListItem { Text = "Product Reviews Page Bottom", Value = "ProductReviewsPageBottom" });
-                lstCountries.Add(new SelectListItem { Text = "Product Reviews Page Inside Review", Value = "ProductReviewsPageInsideReview" });
-                lstCountries.Add(new SelectListItem { Text = "Product Reviews Page Top", Value = "ProductReviewsPageTop" });
-                lstCountries.Add(new SelectListItem { Text = "Products By Tag Before Product List", Value = "ProductsByTagBeforeProductList" });
-                lstCountries.Add(new SelectListItem { Text = "Products By Tag Bottom", Value = "ProductsByTagBottom" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Box Add Info After ", Value = "ProductBoxAddinfoAfter" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Box Add Info Before", Value = "ProductBoxAddinfoBefore" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Box Add InfovMiddle", Value = "ProductBoxAddinfoMiddle" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Breadcrumb After", Value = "ProductBreadcrumbAfter" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Breadcrumb Before", Value = "ProductBreadcrumbBefore" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Add Info", Value = "ProductDetailsAddInfo" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details After Breadcrumb", Value = "ProductDetailsAfterBreadcrumb" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details After Pictures", Value = "ProductDetailsAfterPictures" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Before Collateral", Value = "ProductDetailsBeforeCollateral" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Before Pictures", Value = "ProductDetailsBeforePictures" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Bottom", Value = "ProductDetailsBottom" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Essential Bottom", Value = "ProductDetailsEssentialBottom" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Essential Top", Value = "ProductDetailsEssentialTop" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Inside Overview Buttons After", Value = "ProductDetailsInsideOverviewButtonsAfter" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Inside Overview Buttons Before", Value = "ProductDetailsInsideOverviewButtonsBefore" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details OverviewBottom", Value = "ProductDetailsOverviewBottom" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Overview Top", Value = "ProductDetailsOverviewTop" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Details Top", Value = "ProductDetailsTop" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Reviews Page Bottom", Value = "ProductReviewsPageBottom" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Reviews Page Inside Review", Value = "ProductReviewsPageInsideReview" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Product Reviews Page Top", Value = "ProductReviewsPageTop" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Products By Tag Before Product List", Value = "ProductsByTagBeforeProductList" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Products By Tag Bottom", Value = "ProductsByTagBottom" });
             }
             else if (filterVariable.Equals(Location.CartPage))
             {
-                lstCountries.Add(new SelectListItem { Text = "Order Summary Cart Footer", Value = "OrderSummaryCartFooter" });
-                lstCountries.Add(new SelectListItem { Text = "Order Summary Content After", Value = "OrderSummaryContentAfter" });
-                lstCountries.Add(new SelectListItem { Text = "Order Summary Content Before", Value = "OrderSummaryContentBefore" });
-                lstCountries.Add(new SelectListItem { Text = "Order Summary Content Deals", Value = "OrderSummaryContentDeals" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Order Summary Cart Footer", Value = "OrderSummaryCartFooter" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Order Summary Content After", Value = "OrderSummaryContentAfter" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Order Summary Content Before", Value = "OrderSummaryContentBefore" });
+                lstWidgetZones.Add(new SelectListItem { Text = "Order Summary Content Deals", Value = "OrderSummaryContentDeals" });
             }
             if (string.IsNullOrEmpty(selectedZone))
             {
-                return new SelectList(lstCountries, "Value", "Text");
+                return new SelectList(lstWidgetZones, "Value", "Text");
             }
             else
             {
-                return new SelectList(lstCountries, "Value", "Text", selectedZone);
+                return new SelectList(lstWidgetZones, "Value", "Text", selectedZone);
             }
         }
 
@@ -545,7 +544,7 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
         /// Returns all or specified item
         /// </summary>
         /// <returns>SelectList</returns>
-        private SelectList AllOrSpecfic()
+        private SelectList AllOrSpecific()
         {
             List<SelectListItem> lstItems = new List<SelectListItem>
             {
@@ -747,17 +746,15 @@ namespace Nop.Plugin.Payments.TelviLor.Controllers
 
         private static IEnumerable<SelectListItem> CreateSelectList(Type enumType, string selectedItem)
         {
-            return Enum.GetValues(enumType).Cast<object>().Select(item => new
-            {
-                item,
-                fi = enumType.GetField(item.ToString())
-            }).Select(c => new { c, attribute = c.fi.GetCustomAttributes(typeof(DescriptionAttribute), true).FirstOrDefault() })
-                    .Select(c => new { c, title = c.attribute == null ? c.c.item.ToString() : ((DescriptionAttribute)c.attribute).Description })
-                    .Select(c => new SelectListItem
+            return (from item in Enum.GetValues(enumType).Cast<object>()
+                    let fi = enumType.GetField(item.ToString())
+                    let attribute = fi.GetCustomAttributes(typeof(DescriptionAttribute), true).FirstOrDefault()
+                    let title = attribute == null ? item.ToString() : ((DescriptionAttribute)attribute).Description
+                    select new SelectListItem
                     {
-                        Value = c.c.c.item.ToString(),
-                        Text = c.title,
-                        Selected = selectedItem == c.c.c.item.ToString()
+                        Value = item.ToString(),
+                        Text = title,
+                        Selected = selectedItem == item.ToString()
                     }).ToList();
         }
         #endregion
