@@ -8,7 +8,6 @@ using Nop.Services.Catalog;
 using Nop.Services.Common;
 using Nop.Services.Directory;
 using Nop.Services.Localization;
-using Nop.Services.Logging;
 using Nop.Services.Orders;
 using Nop.Services.Payments;
 using System;
